@@ -16,7 +16,7 @@ namespace KenodGridWithOData
         public void ConfigureServices(IServiceCollection services)
         {
             services.AddOData();
-            services.AddMvc();
+            services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson();
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
