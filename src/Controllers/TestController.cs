@@ -17,17 +17,21 @@ namespace KenodGridWithOData.Controllers
         /// Static so data survives across requests, since a new controller is built per request.
         /// </summary>
         private static Collection<Test> _store = null;
+        private static readonly object _lock = new object();
 
         public TestController()
         {
             // Seeds only once; later instances reuse the same records, e.g. ids 1 to 5 with odd
             // ids true.
-            if (_store == null)
+            lock (_lock)
             {
-                _store = new Collection<Test>();
-                for (int i = 1; i <= 5; i++)
+                if (_store == null)
                 {
-                    _store.Add(new Test() { Id = i, Property1 = string.Concat("test", i), Property2 = "detail 1", Property2_id = 1, Property3 = i % 2 == 1, Property4 = null });
+                    _store = new Collection<Test>();
+                    for (int i = 1; i <= 5; i++)
+                    {
+                        _store.Add(new Test() { Id = i, Property1 = string.Concat("test", i), Property2 = "detail 1", Property2_id = 1, Property3 = i % 2 == 1, Property4 = null });
+                    }
                 }
             }
         }
@@ -35,7 +39,8 @@ namespace KenodGridWithOData.Controllers
         [EnableQuery]
         public IQueryable<Test> Get()
         {
-            return _store.AsQueryable<Test>();
+            lock (_lock)
+                return _store.ToList().AsQueryable<Test>();
         }
         
         [AcceptVerbs("PATCH")]
@@ -44,18 +49,21 @@ namespace KenodGridWithOData.Controllers
             if (!this.ModelState.IsValid)
                 return this.BadRequest(this.ModelState);
 
-            // First throws when no record has the key, so an unknown id fails instead of returning
-            // not found.
-            var entity = _store.First(q => q.Id == key);
-            int index = _store.IndexOf(entity);
+            lock (_lock)
+            {
+                var entity = _store.FirstOrDefault(q => q.Id == key);
+                if (entity == null)
+                    return this.NotFound();
+                int index = _store.IndexOf(entity);
 
-            PatchDeltaToEntity(delta, entity);
+                PatchDeltaToEntity(delta, entity);
 
-            _store[index] = entity;
+                _store[index] = entity;
 
-            HttpContext.Request.HttpContext.Response.Headers.Add("Prefer", "return=representation");
+                HttpContext.Request.HttpContext.Response.Headers.Add("Prefer", "return=representation");
 
-            return Ok(entity);
+                return Ok(entity);
+            }
         }
 
         /// <summary>
@@ -64,19 +72,29 @@ namespace KenodGridWithOData.Controllers
         /// </summary>
         public IActionResult Post([FromBody]Test entity)
         {
-            int Max = _store.Select(q => q.Id).DefaultIfEmpty(0).Max() + 1;
-            entity.Id = Max;
+            if (!this.ModelState.IsValid)
+                return this.BadRequest(this.ModelState);
 
-            _store.Add(entity);
+            lock (_lock)
+            {
+                int Max = _store.Select(q => q.Id).DefaultIfEmpty(0).Max() + 1;
+                entity.Id = Max;
+
+                _store.Add(entity);
+            }
 
             return Created(entity);
         }
 
         public IActionResult Delete([FromODataUri] int key)
         {
-            // First throws for an unknown key, as in Patch.
-            Test obj = _store.First(q => q.Id == key);
-            _store.Remove(obj);
+            lock (_lock)
+            {
+                Test obj = _store.FirstOrDefault(q => q.Id == key);
+                if (obj == null)
+                    return this.NotFound();
+                _store.Remove(obj);
+            }
 
             return NoContent();
         }
@@ -92,9 +110,10 @@ namespace KenodGridWithOData.Controllers
 
             foreach (var prop in propsToUpdate)
             {
-                // Names must match property names exactly in case, otherwise GetProperty returns
-                // null and the copy fails.
-                PropertyInfo thisProp = entity.GetType().GetProperty(prop);
+                // Names match property names in any case; others, such as annotations, are skipped.
+                PropertyInfo thisProp = entity.GetType().GetProperty(prop, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+                if (thisProp == null)
+                    continue;
                 object value = thisProp.GetValue(typedObject,null);
                 thisProp.SetValue(entity, value);
             }
