@@ -77,8 +77,7 @@ namespace KenodGridWithOData.Controllers
 
             lock (_lock)
             {
-                int Max = _store.Select(q => q.Id).DefaultIfEmpty(0).Max() + 1;
-                entity.Id = Max;
+                entity.Id = _store.Select(q => q.Id).DefaultIfEmpty(0).Max() + 1;
 
                 _store.Add(entity);
             }
