@@ -60,7 +60,7 @@ namespace KenodGridWithOData.Controllers
 
                 _store[index] = entity;
 
-                HttpContext.Request.HttpContext.Response.Headers.Add("Prefer", "return=representation");
+                HttpContext.Response.Headers.Add("Prefer", "return=representation");
 
                 return Ok(entity);
             }
